@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using TALBEVIA.ActionCenter.Entities;
+
+namespace ActionCenter
+{
+    public static class ActionItemHelpers
+    {
+        public static string GetBillDate(this ActionItem actionItem)
+        {
+            try
+            {
+                var date = ((Dictionary<string, object>)actionItem.Details)["Bill Month"];
+
+                return (date.ToString().Trim().Split(' ')[0]);
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        public static int GetPropertyId(this ActionItem actionItem)
+        {
+            int propId = 0;
+
+            if(actionItem.Details is Dictionary<string, object> details && 
+                details.TryGetValue("PropertyId", out var propIdObj) && 
+                Int32.TryParse(propIdObj.ToString(), out int propIdInt))
+            {
+                propId = propIdInt;
+            }
+
+            return propId;
+        }
+
+        public static string GetPerEndDt(this ActionItem actionItem)
+        {
+            var perEndDt = "";
+
+            if (actionItem.Details is Dictionary<string, object> details &&
+                details.TryGetValue("PerEndDt", out var perEndDtObj))
+            {
+                perEndDt = perEndDtObj.ToString();
+            }
+
+            return perEndDt;
+        }
+
+
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ActionCenter.Views
+{
+    public abstract class BaseContentPage : ContentPage
+    {
+        protected BaseContentPage()
+        {
+
+        }
+    }
+}
