@@ -47,6 +47,41 @@ namespace ActionCenter
             return perEndDt;
         }
 
+        public static void SetPrebillingAttributes(this ActionItem actionItem)
+        {
+            actionItem.SetPropertyAttributes();
+            actionItem.Description = actionItem.GetDetail("Bill Month").Trim();
+        }
+
+        public static void SetUtilityAttributes(this ActionItem actionItem)
+        {
+            actionItem.SetPropertyAttributes();
+            actionItem.Description = $"{actionItem.GetDetail("ServiceType").Trim()} - {actionItem.GetDetail("AlertType").Trim()}";
+        }
+
+        public static void ChangeActTypeStr(this ActionItem actionItem)
+        {
+            actionItem.ActionTypeStr = actionItem.ActionType.ToString().AddSpacesToCamelCase();
+        }
+
+        private static void SetPropertyAttributes(this ActionItem actionItem)
+        {
+            actionItem.Property = actionItem.GetDetail("Property");
+            actionItem.PropertyStr = $"{actionItem.Property} ({actionItem.GetPropertyId()})";
+        }
+
+        private static string GetDetail(this ActionItem actionItem, string key)
+        {
+            var value = "";
+
+            if (actionItem.Details is Dictionary<string, object> details &&
+                details.TryGetValue(key, out var valueObj) && valueObj != null)
+            {
+                value = valueObj.ToString();
+            }
+
+            return value;
+        }
 
     }
 }

@@ -174,7 +174,7 @@ namespace ActionCenter
             Container.RegisterTypeForNavigation<PrebillingAllocationsPage>();
             Container.RegisterTypeForNavigation<PrebillingResidents>();
             Container.RegisterTypeForNavigation<PrebillingTabbedPage>();
-            Container.RegisterTypeForNavigation<UtilityAlert>();
+            Container.RegisterTypeForNavigation<Views.UtilityAlert>();
             Container.RegisterTypeForNavigation<WebViewPage>();
         }
 

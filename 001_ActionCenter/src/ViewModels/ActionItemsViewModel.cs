@@ -690,6 +690,7 @@ namespace ActionCenter.ViewModels
 
             // XAML Properties.
             Properties = new ObservableCollection<PropertyDetail>();
+            ActionItems = new ObservableCollection<ActionItem>();
             PhoneCommand = new DelegateCommand<string>(ExecPhoneCommand);
             EmailCommand = new DelegateCommand<string>(ExecEmailCommand);
             HamburgerCommand = new DelegateCommand(ExecHamburger);

@@ -66,7 +66,7 @@ namespace ActionCenter.ViewModels
 
             if (!string.IsNullOrWhiteSpace(oldPush))
             {
-                await GaldaLorApiService.PostRegistrationIdAsync(oldPush);
+                await TalbeviaSmartApiService.PostRegistrationIdAsync(oldPush);
             }
 
             var newPush = Settings.NewPushToken;
@@ -84,10 +84,10 @@ namespace ActionCenter.ViewModels
             {
                 Settings.PushToken = newPush;
                 Settings.NewPushToken = "None";
-                await GaldaLorApiService.PostRegistrationIdAsync(newPush);
+                await TalbeviaSmartApiService.PostRegistrationIdAsync(newPush);
                 return;
             }
-            await GaldaLorApiService.UpdateRegistrationIdAsync(oldPush, newPush);
+            await TalbeviaSmartApiService.UpdateRegistrationIdAsync(oldPush, newPush);
             Settings.PushToken = newPush;
             Settings.NewPushToken = "None";
         }

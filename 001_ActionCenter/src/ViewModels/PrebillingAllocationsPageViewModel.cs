@@ -436,10 +436,10 @@ namespace ActionCenter.ViewModels
 
             switch (ActionItem.ActionType)
             {
-                case ActionItemType.Billing:
+                case ActionItemType.Prebilling:
                     url += "PreBillingApproval";
                     break;
-                case ActionItemType.Utility:
+                case ActionItemType.UtilityAlert:
                     url += "UtilityAlerts";
                     break;
             }

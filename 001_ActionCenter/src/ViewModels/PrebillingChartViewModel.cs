@@ -242,7 +242,7 @@ namespace ActionCenter.ViewModels
 
                 switch (ActionItem.ActionType)
                 {
-                    case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.PreBilling:
+                    case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.Prebilling:
                         url += "PreBillingApproval";
                         break;
                     case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.UtilityAlert:
@@ -266,7 +266,7 @@ namespace ActionCenter.ViewModels
         private async void ExecLaunchExcel()
         {
             IsLoading = true;
-            string url = await GaldaLorApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem));
+            string url = await TalbeviaSmartApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem));
             if (String.IsNullOrWhiteSpace(url))
             {
                 IsLoading = false;
@@ -284,7 +284,7 @@ namespace ActionCenter.ViewModels
         public async void OpenInBrowser()
         {
             IsLoading = true;
-            string url = await GaldaLorApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem));
+            string url = await TalbeviaSmartApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem));
             if (String.IsNullOrWhiteSpace(url))
             {
                 IsLoading = false;
@@ -299,7 +299,7 @@ namespace ActionCenter.ViewModels
 
         public void Approve()
         {
-            GaldaLorApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
             NavigateToActionItems(ActionItem);
         }
 
@@ -320,7 +320,7 @@ namespace ActionCenter.ViewModels
                 RejectionNotes = result.Text;
             }
             if (!CanReject) { return; }
-            GaldaLorApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), SelectedRejectionReason, RejectionNotes);
+            TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), SelectedRejectionReason, RejectionNotes);
             NavigateToActionItems(ActionItem);
         }
 
@@ -345,7 +345,7 @@ namespace ActionCenter.ViewModels
         public async Task LoadData()
         {
             IsLoading = true;
-            var c = await GaldaLorApiService.GetChartDataAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            var c = await TalbeviaSmartApiService.GetChartDataAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
             if (c != null)
             {
                 Chart = c;

@@ -6,7 +6,6 @@ using TALBEVIA.ActionCenter.Entities;
 using System.Windows.Input;
 using Prism.Navigation;
 using Acr.UserDialogs;
-using Prism.Services;
 using Prism.Events;
 using Xamarin.Forms;
 using ActionCenter.Helpers;
@@ -59,7 +58,7 @@ namespace ActionCenter.ViewModels
 
         public void Approve()
         {
-            GaldaLorApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
             NavigateToActionItems(ActionItem);
         }
 
@@ -77,7 +76,7 @@ namespace ActionCenter.ViewModels
             {
                 rejectionNotes = result.Text;
             }
-            GaldaLorApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selectedRejectionReason, rejectionNotes);
+            TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selectedRejectionReason, rejectionNotes);
             NavigateToActionItems(ActionItem);
         }
         public async void Open()
@@ -85,7 +84,7 @@ namespace ActionCenter.ViewModels
             IsLoading = true;
 
 
-            string url = await GaldaLorApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem)) ?? "";
+            string url = await TalbeviaSmartApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem)) ?? "";
             url = url.Replace("#", "%23");
             url = url.Replace("&", "%26");
             url = url.Replace("'", "%27");
@@ -125,7 +124,7 @@ namespace ActionCenter.ViewModels
 
                 switch (ActionItem.ActionType)
                 {
-                    case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.PreBilling:
+                    case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.Prebilling:
                         url += "PreBillingApproval";
                         break;
                     case TALBEVIA.ActionCenter.Entities.Enums.ActionItemType.UtilityAlert:

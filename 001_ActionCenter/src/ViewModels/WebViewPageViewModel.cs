@@ -71,7 +71,7 @@ namespace ActionCenter.ViewModels
                 case ActionItemType.MissingBill:
                     NavService.Navigate("MissingBillPage", parameters);
                     break;
-                case ActionItemType.ResPrebilling:
+                case ActionItemType.Prebilling:
                     NavService.Navigate("PrebillingTabbedPage", parameters);
                     break;
                 case ActionItemType.UtilityAlert:

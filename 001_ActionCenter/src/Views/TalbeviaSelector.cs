@@ -1,6 +1,5 @@
 using System;
 using ActionCenter.Controls;
-using ActionCenter.Extensions;
 using ActionCenter.ViewModels;
 using TALBEVIA.ActionCenter.Entities.Enums;
 using Xamarin.Forms;

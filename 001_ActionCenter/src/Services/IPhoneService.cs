@@ -1,0 +1,10 @@
+/*
+ * The platform's dialer.
+ */
+namespace ActionCenter.Services
+{
+    public interface IPhoneService
+    {
+        void Call(string number);
+    }
+}
