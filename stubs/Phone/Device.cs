@@ -12,7 +12,7 @@ namespace Phone
 {
     public class PhoneDevice : IEmailService, IPhoneService, ILocalNotifier, XLabs.Platform.Device.IDevice, XLabs.Platform.Services.IPhoneService
     {
-        public bool CanSend => true;
+        public bool CanSend => Environment.GetEnvironmentVariable("ACTIONCENTER_MAIL") != "none";
 
         public XLabs.Platform.Services.IPhoneService PhoneService => this;
 

@@ -26,20 +26,6 @@ namespace Phone
 
         public override void Post(SendOrPostCallback d, object state) => _queue.Add((d, state));
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == Thread)
-            {
-                d(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(s => { try { d(s); } finally { done.Set(); } }, state);
-                done.Wait();
-            }
-        }
-
         public override void OperationStarted() => Interlocked.Increment(ref _operations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref _operations);

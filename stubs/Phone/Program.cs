@@ -27,7 +27,7 @@ namespace Phone
     {
         private const string Help = "commands: type <field> <text> | fill <field> <text> | done | tap <text> | tap <list> <n> | " +
             "swipe <list> <n> | toggle <list> <n> | toggle <switch> | refresh <list> | bar <n> | tab <title> | back | " +
-            "sleep | resume | offline | online | quit";
+            "sleep | resume | push | offline | online | quit";
 
         private static UiThread _ui;
         private static PhoneDialogs _dialogs;
@@ -252,6 +252,9 @@ namespace Phone
                     break;
                 case "resume":
                     Application.Current.SendResume();
+                    break;
+                case "push":
+                    Settings.ShouldRefresh = true;
                     break;
                 case "offline":
                     _connectivity.Set(false);

@@ -7,6 +7,7 @@ using ActionCenter.Helpers;
 using ActionCenter.Models;
 using ActionCenter.Services;
 using Acr.UserDialogs;
+using Newtonsoft.Json;
 using TALBEVIA.ActionCenter.Entities;
 using TALBEVIA.ActionCenter.Entities.Enums;
 using Prism.Commands;
@@ -529,7 +530,7 @@ namespace ActionCenter.ViewModels
 				var allocations = await TalbeviaSmartApiService.GetPrebillingAllocationsPageAsync(ActionItem.InstanceId, propertyId);
 				if (allocations != null && allocations.Any())
 				{
-					Services = HandleGroupedServices(allocations);
+					Services = HandleGroupedServices(JsonConvert.DeserializeObject<List<UtilityAllocation>>(JsonConvert.SerializeObject(allocations)));
 
 					Accounts = HandleGroupedAccounts(allocations);
 
@@ -572,6 +573,7 @@ namespace ActionCenter.ViewModels
 				if (allocation.UtlBillAcctNo != currentAccountNo)
 				{
 					currentAccountNo = allocation.UtlBillAcctNo;
+					currentOfferingDesc = "";
 					groupedAccount = new GroupedAccount
 					{
 						AccountDetails = new List<UtilityAllocation>(),

@@ -27,6 +27,7 @@ namespace ActionCenter.Views
                 ToolbarItems.Add(new ToolbarItem("Reject", null, Reject));
                 ToolbarItems.Add(new ToolbarItem("Share", null, Share));
                 ToolbarItems.Add(new ToolbarItem("Open", null, Open));
+                ToolbarItems.Add(new ToolbarItem("Download", null, Download));
             }
         }
 

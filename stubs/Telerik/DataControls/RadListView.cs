@@ -96,6 +96,7 @@ namespace Telerik.XamarinForms.DataControls
                 SwipeView.Parent = this;
                 SwipeView.BindingContext = item;
             }
+            ItemTapped?.Invoke(this, new ItemTapEventArgs(item));
         }
 
         public void RequestRefresh()
