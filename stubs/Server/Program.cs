@@ -16,9 +16,6 @@ var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(dataFile),
 foreach (var item in data.ActionItems)
 {
     var prop = data.Properties.First(p => p.Number.ToString() == (string)item.Details["PropertyId"]);
-    item.ActionTypeStr = item.ActionType.ToString();
-    item.Property = prop.Name;
-    item.PropertyStr = $"{prop.Name} ({prop.Number})";
     item.Details["Property"] = prop.Name;
     if (item.ActionType == ActionItemType.UtilityAlert)
     {
