@@ -1,6 +1,7 @@
 // Stand-in for the phone that runs the app: the Xamarin.Forms Android/iOS platform that creates App, shows its pages
 // and hands the user's touches and keys to them, plus LoginPage's web sign-in renderer. Here a console reads the
-// user's commands (see /work/phone.md) and prints the screen once the work a command started has finished.
+// user's commands (see the command table in README.md) and prints the screen once the work a command started has
+// finished.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -69,6 +70,13 @@ namespace Phone
 
             Console.WriteLine($"phone: {platform}, type help for commands");
             var app = new App();
+            app.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage))
+                    return;
+                while (app.MainPage.Navigation.ModalStack.Count > 0)
+                    app.MainPage.Navigation.PopModalAsync(false);
+            };
             app.SendStart();
             CheckPages();
 

@@ -243,7 +243,10 @@ User Caller(HttpRequest req) => (User)req.HttpContext.Items["user"];
 api.MapGet("/actionitems", (HttpRequest req) =>
 {
     lock (gate)
+    {
+        Console.WriteLine($"action items sent to {Caller(req).UserNm}");
         return Json(new ActionResponse { ActionItemsList = Items(Caller(req), req) });
+    }
 });
 
 api.MapGet("/properties", (HttpRequest req) =>

@@ -41,7 +41,7 @@ public class ResidentsTests
     {
         using var s = new Stand();
         var output = s.Phone(SignIn("pmanager"), AllResidents, "tap Options", "tap Search", "reed", "tap Options", "tap Clear",
-            "tap Options", "fill Search by name k", "fill Search by name ke", "tap Clear");
+            "tap Options", "fill Search by name k", "fill Search by name ke", "tap Clear", "tap Options", "tap Options");
 
         Assert.Contains("[Sort] [Search] [Clear]\n<Search by name: >\n", After(output, "tap Options", 1));
         Assert.Equal(new[] { "Felix Reed" }, Names(After(output, "reed")));
@@ -50,15 +50,17 @@ public class ResidentsTests
         Assert.Equal(15, Names(After(output, "fill Search by name k")).Length);
         Assert.Equal(new[] { "Keiko Tanaka" }, Names(After(output, "fill Search by name ke")));
         Assert.Equal(15, Names(After(output, "tap Clear")).Length);
+        Assert.Contains("[Options]\nlist BillList:\n", After(output, "tap Options"));
     }
 
     [Fact]
-    public void BackReturnsToThePrebillingTabsOfTheItem()
+    public void BackReturnsToThePrebillingTabsOfTheItemAndThenToTheItems()
     {
         using var s = new Stand();
-        var output = s.Phone(SignIn("pmanager"), "tap ActionListView 2", "tap All residents", "back");
+        var output = s.Phone(SignIn("pmanager"), "tap ActionListView 2", "tap All residents", "back", "back");
 
-        Assert.StartsWith("== PrebillingTabbedPage\ntabs: *Resident Bills* | Utility Allocations\n", After(output, "back"));
-        Assert.Contains("07/2018 Billing for Cedar Point Townhomes\nchart telChartAndroid", After(output, "back"));
+        Assert.StartsWith("== PrebillingTabbedPage\ntabs: *Resident Bills* | Utility Allocations\n", After(output, "back", 1));
+        Assert.Contains("07/2018 Billing for Cedar Point Townhomes\nchart telChartAndroid", After(output, "back", 1));
+        Assert.StartsWith("== ActionItems\n", After(output, "back"));
     }
 }

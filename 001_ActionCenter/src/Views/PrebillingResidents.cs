@@ -196,16 +196,6 @@ namespace ActionCenter.Views
             }
         }
 
-        protected override bool OnBackButtonPressed()
-        {
-            var bindingContext = BindingContext as PrebillingResidentsViewModel;
-
-            if (bindingContext == null) return base.OnBackButtonPressed();
-
-            bindingContext.NavigateBackWithParams();
-            return true;
-        }
-
         private bool Filter(object arg)
         {
             var bindingContextX = BindingContext as PrebillingResidentsViewModel;

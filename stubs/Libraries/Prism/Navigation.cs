@@ -43,8 +43,7 @@ namespace Prism.Navigation
         public Task Navigate(string name, NavigationParameters navParams = null, bool? useModalNavigation = null,
             bool animated = true, bool forceRoot = false, bool clearNavigationUri = false)
         {
-            return Device.InvokeOnMainThreadAsync(() =>
-                NavigateOnUi(name, navParams, useModalNavigation, animated, forceRoot || clearNavigationUri));
+            return OnUi(() => NavigateOnUi(name, navParams, useModalNavigation, animated, forceRoot || clearNavigationUri));
         }
 
         public Task Navigate(Uri uri, NavigationParameters navParams = null, bool? useModalNavigation = null, bool animated = true)
@@ -56,8 +55,12 @@ namespace Prism.Navigation
 
         public Task GoBack(NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
         {
-            return Device.InvokeOnMainThreadAsync(() =>
-                GoBackOnUi(parameters ?? new NavigationParameters(), useModalNavigation, animated));
+            return OnUi(() => GoBackOnUi(parameters ?? new NavigationParameters(), useModalNavigation, animated));
+        }
+
+        private static Task OnUi(Func<Task> navigation)
+        {
+            return Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(navigation) : navigation();
         }
 
         private async Task NavigateOnUi(string path, NavigationParameters navParams, bool? useModal, bool animated, bool root)
