@@ -84,7 +84,7 @@ namespace ActionCenter
             }
         }
 
-        protected override void OnResume()
+        protected override async void OnResume()
         {
             base.OnResume();
 
@@ -102,7 +102,7 @@ namespace ActionCenter
                 } 
                 else if(Device.OS == TargetPlatform.iOS && Settings.ShouldRefresh)
                 {
-                    NavigationService.Navigate(new Uri("http://www.actioncenter.com/MainNavigationPage/ActionItems" +
+                    await NavigationService.Navigate(new Uri("http://www.actioncenter.com/MainNavigationPage/ActionItems" +
                 "?refreshToken=1" +
                 "", UriKind.Absolute));
 

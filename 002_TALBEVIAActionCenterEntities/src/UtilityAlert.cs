@@ -108,6 +108,7 @@ namespace TALBEVIA.ActionCenter.Entities
             Action = (string)actionItem.Details["Action"];
             DateCreated = (string)actionItem.Details["DateCreated"];
             TaskDate = (string)actionItem.Details["TaskDate"];
+            TaskId = (string)actionItem.Details["TaskId"];
             TaskDescription = (string)actionItem.Details["TaskDescription"];
             TaskModifiedBy = (string)actionItem.Details["TaskModifiedBy"];
             TaskStatus = (string)actionItem.Details["TaskStatus"];

@@ -25,7 +25,7 @@ public class ActionItemsTests
     {
         using var s = new Stand();
         var output = s.Phone(SignIn("pmanager"), "tap Type");
-        var again = s.Phone("tap Property");
+        var again = s.Phone("tap Property", "offline", "ok", "tap Refresh", "ok", "tap Type", "tap Property", "online");
 
         Assert.Contains("Group by [Property]", After(output, "tap Type"));
         Assert.Contains("list PropertyListView:\n  -- Birchwood Commons --\n  1. 07/2018 Billing | Prebilling | Birchwood Commons | (off)\n" +
@@ -33,7 +33,9 @@ public class ActionItemsTests
             "  3. Electric - High Usage | Utility Alert | Cedar Point Townhomes | (off)\n  -- Riverside Lofts --\n", After(output, "tap Type"));
         Assert.Contains("list PropertyListView:", Opening(again));
         Assert.Contains("Group by [Type]", After(again, "tap Property"));
-        Assert.Contains("list ActionListView:", After(again, "tap Property"));
+        Assert.Contains("list ActionListView:", After(again, "tap Property", 1));
+        Assert.Contains("list ActionListView:", After(again, "online"));
+        Assert.DoesNotContain("list PropertyListView:", After(again, "online"));
     }
 
     [Fact]
@@ -41,10 +43,11 @@ public class ActionItemsTests
     {
         using var s = new Stand();
         var output = s.Phone(SignIn("pmanager"), () => s.Approve("pb-1001-2018-07"), "refresh ActionListView",
-            () => s.Approve("pb-1002-2018-07"), "tap Refresh");
+            () => s.Approve("pb-1002-2018-07"), "tap Refresh", "offline", "ok", "refresh ActionListView");
 
-        Assert.DoesNotContain("Birchwood", After(output, "refresh ActionListView"));
-        Assert.Contains("1. 07/2018 Billing | Prebilling | Cedar Point Townhomes", After(output, "refresh ActionListView"));
+        Assert.DoesNotContain("Birchwood", After(output, "refresh ActionListView", 1));
+        Assert.Contains("1. 07/2018 Billing | Prebilling | Cedar Point Townhomes", After(output, "refresh ActionListView", 1));
+        Assert.Contains("[alert] Unable to load your action items. Please try again later.", After(output, "refresh ActionListView"));
         Assert.Contains("1. 07/2018 Billing | Prebilling | Riverside Lofts", After(output, "tap Refresh"));
     }
 

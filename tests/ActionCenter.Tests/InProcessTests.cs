@@ -101,7 +101,7 @@ public class HelperAndClaimRulesTests
         item.Details["Portfolio"] = "Northwind Residential";
         var alert = new UtilityAlert(item);
 
-        Assert.Equal(("50231", "kWh", "Electric", "TKT-240771", "6/30/2018 12:00:00 AM"), (alert.UtilityAlertDailyId, alert.UOM, alert.ServiceType, alert.TicketNumber, alert.ServiceTo));
+        Assert.Equal(("50231", "kWh", "Electric", "TKT-240771", "6/30/2018 12:00:00 AM", "TSK-88231"), (alert.UtilityAlertDailyId, alert.UOM, alert.ServiceType, alert.TicketNumber, alert.ServiceTo, alert.TaskId));
         Assert.Equal((1482.37m, 1183.02m, 299.35m, 0.253m), (alert.CurrentCharges, alert.LastBillCurrentCharges, alert.CurrentChargesVarPriorPer, alert.ConsumptionPercentVarPriorPeriod));
         Assert.Equal(("300", "Northwind Residential", "Open"), (alert.PortfolioId, alert.Portfolio, alert.Status));
 

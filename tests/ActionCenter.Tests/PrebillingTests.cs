@@ -60,9 +60,9 @@ public class PrebillingTests
     }
 
     [Theory]
-    [InlineData("Android", "https://docs.google.com/gview?embedded=true&url=")]
-    [InlineData("iOS", "")]
-    public void ViewingABillOpensItsEscapedUrlOrAlertsWhenThereIsNone(string platform, string viewer)
+    [InlineData("Android", "https://docs.google.com/gview?embedded=true&url=", "https://utilitybills.example/bill?acct=1%26month=2018%2006")]
+    [InlineData("iOS", "", "https://utilitybills.example/bill?acct=1&month=2018%2006")]
+    public void ViewingABillOpensItsUrlEscapedForTheViewerOrAlertsWhenThereIsNone(string platform, string viewer, string bill)
     {
         using var s = new Stand(d =>
         {
@@ -72,7 +72,7 @@ public class PrebillingTests
         var output = s.Phone(SignIn("pmanager"), Item, "tab 2", "tap View bill 4471229001", "tap View bill 4471229002", "tap View bill GAS-33120");
 
         Assert.StartsWith($"browser: {viewer}https://utilitybills.example/bills/4471229001-201806.pdf\n", After(output, "tap View bill 4471229001"));
-        Assert.StartsWith($"browser: {viewer}https://utilitybills.example/bill?acct=1%26month=2018%2006\n", After(output, "tap View bill 4471229002"));
+        Assert.StartsWith($"browser: {viewer}{bill}\n", After(output, "tap View bill 4471229002"));
         Assert.Contains("[alert] Unable to open.", After(output, "tap View bill GAS-33120"));
     }
 
@@ -83,11 +83,13 @@ public class PrebillingTests
     public void AcceptFromTheTabsApprovesAndGoesBackWithTheItemKnockedOut(string platform, string tab)
     {
         using var s = new Stand { Platform = platform };
-        var output = s.Phone(SignIn("pmanager"), Item, tab, "tap Accept");
+        var output = s.Phone(SignIn("pmanager"), Item, tab, "tap Accept", Item, tab, () => s.Approve("pb-1002-2018-07"), "tap Accept");
 
         Assert.Contains("approved pb-1001-2018-07 (property 1001) by pmanager", s.Log);
-        Assert.Contains("badge: 4\n== ActionItems\n", After(output, "tap Accept"));
-        Assert.Contains("1. 07/2018 Billing | Prebilling | Cedar Point Townhomes", After(output, "tap Accept"));
+        Assert.Contains("badge: 4\n== ActionItems\n", After(output, "tap Accept", 1));
+        Assert.Contains("1. 07/2018 Billing | Prebilling | Cedar Point Townhomes", After(output, "tap Accept", 1));
+        Assert.DoesNotContain("== ActionItems", After(output, "tap Accept"));
+        Assert.Contains("[alert] Unable to approve. Please try again later.", After(output, "tap Accept"));
     }
 
     [Theory]
@@ -97,13 +99,17 @@ public class PrebillingTests
     public void RejectFromTheTabsAsksAReasonAndNotesRejectsAndGoesBackUnlessCancelled(string platform, string tab)
     {
         using var s = new Stand { Platform = platform };
-        var output = s.Phone(SignIn("pmanager"), Item, tab, "tap Reject", "Cancel", "tap Reject", "Other", "wrong period");
+        string log = null;
+        var output = s.Phone(SignIn("pmanager"), Item, tab, "tap Reject", "Cancel", "tap Reject", "Other", "wrong period",
+            Item, tab, () => { log = s.Log; s.Approve("pb-1002-2018-07"); }, "tap Reject", "Other", "late");
 
         Assert.Contains("== PrebillingTabbedPage", After(output, "Cancel"));
-        Assert.Contains("[prompt] Would you like to add any notes? <Notes> (Yes/No)", After(output, "Other"));
+        Assert.Contains("[prompt] Would you like to add any notes? <Notes> (Yes/No)", After(output, "Other", 1));
         Assert.Contains("badge: 4\n== ActionItems\n", After(output, "wrong period"));
         Assert.DoesNotContain("Birchwood", After(output, "wrong period"));
-        Assert.EndsWith("rejected pb-1001-2018-07 (property 1001) by pmanager: reason=\"Other\" notes=\"wrong period\"", s.Log);
+        Assert.EndsWith("rejected pb-1001-2018-07 (property 1001) by pmanager: reason=\"Other\" notes=\"wrong period\"", log);
+        Assert.DoesNotContain("== ActionItems", After(output, "late"));
+        Assert.Contains("[alert] Unable to reject. Please try again later.", After(output, "late"));
     }
 
     [Theory]

@@ -32,12 +32,12 @@ public class RulesTests
     [Fact]
     public void AllocationsOfOneAccountAndServiceAddUpInBothGroupings()
     {
-        using var s = new Stand();
+        using var s = new Stand(d => ((JArray)d["Allocations"]["pb-1001-2018-07"]).Add(JObject.Parse("{'UtlBillAcctNo': '4471229001', 'OfferingDesc': 'Electric', 'ProratedAmt': 100.0}")));
         var output = s.Phone(SignIn("pmanager"), "tap ActionListView 1", "tab 2", "tap Service");
         const string water = "Account: WTR-880101\nService: Water\nCharge: 964.06\nDNA/LWD: 36.20\nAllocation: 927.86\n";
 
         Assert.Contains("\nWater\nBills: 1\nTotal: 927.86\n" + water, After(output, "tab 2"));
-        Assert.Contains("\nElectric\nBills: 2\nTotal: 1,501.46\n", After(output, "tab 2"));
+        Assert.Contains("\nElectric\nBills: 2\nTotal: 1,601.46\nAccount: 4471229001\nService: Electric\nCharge: 1,240.10\nDNA/LWD: 57.08\nAllocation: 1,283.02\n", After(output, "tab 2"));
         Assert.Contains("\nWTR-880101\nDefaulted: False\nTotal: 1,975.46\nAccount: WTR-880101\nService: Sewer\n", After(output, "tap Service"));
         Assert.Contains("[View bill WTR-880101 Sewer]\n" + water, After(output, "tap Service"));
         Assert.Contains("\n4471229002\nDefaulted: False\nTotal: 318.44\nAccount: 4471229002\n", After(output, "tap Service"));
@@ -127,13 +127,18 @@ public class RulesTests
     }
 
     [Fact]
-    public void AcceptingAnItemTheServerNoLongerHasStillRemovesIt()
+    public void AcceptingOrRejectingAnItemTheServerNoLongerHasAlertsAndKeepsIt()
     {
         using var s = new Stand();
-        var output = s.Phone(SignIn("pmanager"), "swipe ActionListView 1", () => s.Approve("pb-1001-2018-07"), "tap Accept");
+        var output = s.Phone(SignIn("pmanager"), "swipe ActionListView 1", () => s.Approve("pb-1001-2018-07"), "tap Accept", "ok",
+            "swipe ActionListView 1", "tap Reject", "3", "too high");
 
-        Assert.StartsWith("badge: 4\n", After(output, "tap Accept"));
-        Assert.DoesNotContain("Birchwood", After(output, "tap Accept"));
+        Assert.DoesNotContain("badge:", After(output, "tap Accept"));
+        Assert.Contains("1. 07/2018 Billing | Prebilling | Birchwood Commons", After(output, "tap Accept"));
+        Assert.Contains("[alert] Unable to approve. Please try again later.", After(output, "tap Accept"));
+        Assert.Contains("1. 07/2018 Billing | Prebilling | Birchwood Commons", After(output, "too high"));
+        Assert.Contains("[alert] Unable to reject. Please try again later.", After(output, "too high"));
         Assert.Single(Regex.Matches(s.Log, "approved pb-1001"));
+        Assert.DoesNotContain("rejected", s.Log);
     }
 }

@@ -22,7 +22,8 @@ public class SettingsTests
         using var s = new Stand();
         var output = s.Phone(SignIn("staff"), "tap Menu", "fill Portfolio Summit", "tap Summit Communities (310)", "tap Save",
             "tap Menu", "fill Property Cedar", "tap Cedar Point Townhomes (1002)", "tap Save",
-            "tap Menu", "type User name nobody", "tap Save", "ok", "type User name okta\\rlee", "tap Save", "tap Menu");
+            "tap Menu", "type User name nobody", "tap Save", "ok", "type User name okta\\rlee", "tap Save", "tap Menu",
+            "offline", "ok", "type User name pmanager", "tap Save");
 
         Assert.Contains("  1. 07/2018 Billing | Prebilling | Riverside Lofts | (off)\n  2. 07/2018 Billing | Prebilling | Harbor View Flats | (off)\n" +
             "  -- Utility Alert --\n  3. Water - High Usage | Utility Alert | Riverside Lofts | (off)\nProperty Services Representative\nKevin\n" +
@@ -31,8 +32,9 @@ public class SettingsTests
         Assert.Contains("  1. 07/2018 Billing | Prebilling | Cedar Point Townhomes | (off)\n  -- Utility Alert --\n" +
             "  2. Electric - High Usage | Utility Alert | Cedar Point Townhomes | (off)\n", After(output, "tap Save", 2));
         Assert.Contains("[alert] The user 'nobody' was not found.", After(output, "tap Save", 3));
-        Assert.Contains("list ActionListView:\n  -- Prebilling --\n  1. 07/2018 Billing | Prebilling | Harbor View Flats | (off)\nProperty", After(output, "tap Save"));
+        Assert.Contains("list ActionListView:\n  -- Prebilling --\n  1. 07/2018 Billing | Prebilling | Harbor View Flats | (off)\nProperty", After(output, "tap Save", 4));
         Assert.Contains("Current mask: okta\\rlee\n", After(output, "tap Menu"));
+        Assert.Contains("[alert] An unexpected error has occured. Please try again later.", After(output, "tap Save"));
         Assert.Equal(3, s.Log.Split('\n').Count(l => l.StartsWith("registration updated for staff")));
     }
 

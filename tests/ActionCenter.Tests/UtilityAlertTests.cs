@@ -36,14 +36,17 @@ public class UtilityAlertTests
     public void CloseAsksAVarianceReasonClosesTheCaseAndGoesBackWithoutItUnlessCancelled(string platform)
     {
         using var s = new Stand { Platform = platform };
-        var output = s.Phone(SignIn("pmanager"), Alert, "fill Up to 255 characters fixed", "tap Close", "Cancel", "tap Close", "Seasonal usage");
+        var output = s.Phone(SignIn("pmanager"), Alert, "fill Up to 255 characters fixed", "tap Close", "Cancel", "tap Close", "Seasonal usage",
+            Alert, "offline", "ok", "tap Close", "Other");
 
-        Assert.Contains("[choose] Please select a variance reason: 1) Seasonal usage 2) Utility rate increase 3) Occupancy change " +
-            "4) Leak or equipment repaired 5) Billing error reported to utility 6) Other (Cancel)", After(output, "tap Close"));
+        Assert.Contains("[choose] Please select a variance reason: 1) Still investigating 2) Seasonal usage 3) Utility rate increase " +
+            "4) Occupancy change 5) Leak or equipment repaired 6) Billing error reported to utility 7) Other (Cancel)", After(output, "tap Close", 1));
         Assert.StartsWith("== UtilityAlert", After(output, "Cancel"));
         Assert.Contains("badge: 4\n== ActionItems\n", After(output, "Seasonal usage"));
         Assert.DoesNotContain("Electric - High Usage", After(output, "Seasonal usage"));
         Assert.EndsWith("alert closed 50231 task TSK-88231 by pmanager: reasonId=2 notes=\"fixed\"", s.Log);
+        Assert.StartsWith("== UtilityAlert: Riverside Lofts\n", After(output, "Other"));
+        Assert.Contains("[alert] Unable to close. Please try again later.", After(output, "Other"));
     }
 
     [Fact]

@@ -1,10 +1,11 @@
 /*
  * An attached bindable property lets XAML give a Telerik RadListView one group descriptor, which
- * is applied only while the list has items. Setting the descriptor subscribes a handler to the
- * list's PropertyChanged. On every later ItemsSource change, that handler adds the descriptor when
- * the new source is a non-empty IList and removes it otherwise. Grouping therefore starts at the
- * next ItemsSource change, not at the moment the descriptor is set. Attaching the property to
- * anything other than a RadListView throws, because the "as" cast yields null.
+ * is applied only while the list has items. Setting the first descriptor subscribes a handler to the
+ * list's PropertyChanged; changing it removes the old one from the list's group descriptors. On every
+ * later ItemsSource change, that handler adds the descriptor when the new source is a non-empty IList
+ * and removes it otherwise. Grouping therefore starts at the next ItemsSource change, not at the
+ * moment the descriptor is set. Attaching the property to anything other than a RadListView throws,
+ * because the "as" cast yields null.
  */
 using System.Collections;
 using System.ComponentModel;
@@ -56,6 +57,11 @@ namespace ActionCenter.Helpers
         /// <param name="newValue">New value.</param>
         public static void OnDescriptorChanged(BindableObject bo, GroupDescriptorBase oldValue, GroupDescriptorBase newValue)
         {
+            if (oldValue != null)
+            {
+                (bo as RadListView).GroupDescriptors.Remove(oldValue);
+                return;
+            }
             (bo as RadListView).PropertyChanged += (object o, PropertyChangedEventArgs e) =>
             {
                 // The handler reads the descriptor fresh each time, so it always applies the

@@ -2,7 +2,7 @@
  * Calls the app's API for the signed-in user. App.Environment picks the server: "SAT" and "PRD"
  * each map to their own host. Every request carries the user's access token and, for a staff user
  * with a mask, the mask's header. Offline, or on any failure, a read returns null (or an empty list
- * where callers iterate it) and a write does nothing.
+ * where callers iterate it; the action items throw instead) and a write returns false.
  */
 using System;
 using System.Collections.Generic;
@@ -35,7 +35,11 @@ namespace ActionCenter.Services
         public static async Task<List<ActionItem>> GetActionItemsAsync()
         {
             var response = await GetAsync<ActionResponse>("actionitems");
-            return response?.ActionItemsList;
+            if (response == null)
+            {
+                throw new HttpRequestException("The action items could not be loaded.");
+            }
+            return response.ActionItemsList;
         }
 
         public static Task<List<PropertyDetail>> GetPropertiesAsync()
@@ -55,13 +59,13 @@ namespace ActionCenter.Services
                 new { OldRegistrationId = oldToken, RegistrationId = newToken, Platform = GetPlatform(), DeviceId = Settings.DeviceId });
         }
 
-        public static Task ApprovePrebillingAsync(string instanceId, int propertyId)
+        public static Task<bool> ApprovePrebillingAsync(string instanceId, int propertyId)
         {
             return SendAsync(HttpMethod.Post, $"prebillings/{instanceId}/approve",
                 new { PropertyId = propertyId });
         }
 
-        public static Task RejectPrebillingAsync(string instanceId, int propertyId, string reason, string notes)
+        public static Task<bool> RejectPrebillingAsync(string instanceId, int propertyId, string reason, string notes)
         {
             return SendAsync(HttpMethod.Post, $"prebillings/{instanceId}/reject",
                 new { PropertyId = propertyId, Reason = reason, Notes = notes });
@@ -111,7 +115,7 @@ namespace ActionCenter.Services
             return await GetAsync<List<NamedEntity>>("portfolios/all") ?? new List<NamedEntity>();
         }
 
-        public static Task SaveUtilityAlertAsync(int dailyId, string taskId, string reasonId, string notes, bool isClosed)
+        public static Task<bool> SaveUtilityAlertAsync(int dailyId, string taskId, string reasonId, string notes, bool isClosed)
         {
             return SendAsync(HttpMethod.Post, $"utilityalerts/{dailyId}",
                 new { TaskId = taskId, ReasonId = reasonId, Notes = notes, IsClosed = isClosed });
@@ -155,11 +159,11 @@ namespace ActionCenter.Services
             }
         }
 
-        private static async Task SendAsync(HttpMethod method, string path, object body)
+        private static async Task<bool> SendAsync(HttpMethod method, string path, object body)
         {
             if (!App.IsWifiEnabled)
             {
-                return;
+                return false;
             }
 
             try
@@ -170,11 +174,13 @@ namespace ActionCenter.Services
                     {
                         Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
                     };
-                    await client.SendAsync(request);
+                    var response = await client.SendAsync(request);
+                    return response.IsSuccessStatusCode;
                 }
             }
             catch (Exception)
             {
+                return false;
             }
         }
 

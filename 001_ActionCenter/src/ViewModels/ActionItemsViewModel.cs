@@ -450,7 +450,7 @@ namespace ActionCenter.ViewModels
         private void ExecGroupBy()
         {
             IsActionGrp = !IsActionGrp;
-            IsNotActionGrp = !IsNotActionGrp;
+            IsNotActionGrp = !IsActionGrp;
             GroupStr = IsActionGrp ? "Type" : "Property";
             Settings.GroupedByChoice = GroupStr;
             UpdateProperties();
@@ -568,6 +568,7 @@ namespace ActionCenter.ViewModels
             {
                 IsLoading = false;
                 UpdateProperties();
+                UserDialogs.Instance.Alert("Unable to load your action items. Please try again later.");
             }
         }
 
@@ -1030,10 +1031,14 @@ namespace ActionCenter.ViewModels
 
             var notes = noteResponse != null && noteResponse.Ok ? noteResponse.Text : "";
 
-            TalbeviaSmartApiService.RejectPrebillingAsync(SwipedItem.InstanceId,
+            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(SwipedItem.InstanceId,
                     ActionItemHelpers.GetPropertyId(SwipedItem),
                     selectedRejectionReason,
-                    notes);
+                    notes))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to reject. Please try again later.");
+                return;
+            }
 
             RemoveActionItem(SwipedItem);
         }

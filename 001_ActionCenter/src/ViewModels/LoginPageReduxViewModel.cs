@@ -129,6 +129,7 @@ namespace ActionCenter.ViewModels
             catch (Exception e)
             {
                 IsLoading = false;
+                await UserDialogs.Instance.AlertAsync("An unexpected error has occured. Please try again later.", null, "Ok");
                 return "";
             }
         }

@@ -302,14 +302,17 @@ namespace ActionCenter.ViewModels
                 await UserDialogs.Instance.AlertAsync("Unable to open.");
                 return;
             }
-            url = url.Replace("#", "%23");
-            url = url.Replace("&", "%26");
-            url = url.Replace("'", "%27");
-            url = url.Replace(",", "%2C");
-            url = url.Replace("@", "%40");
-            url = url.Replace("-", "%2D");
-            url = url.Replace("\\", "%5C");
-            url = url.Replace(" ", "%20");
+            if (Device.OS == TargetPlatform.Android)
+            {
+                url = url.Replace("#", "%23");
+                url = url.Replace("&", "%26");
+                url = url.Replace("'", "%27");
+                url = url.Replace(",", "%2C");
+                url = url.Replace("@", "%40");
+                url = url.Replace("-", "%2D");
+                url = url.Replace("\\", "%5C");
+                url = url.Replace(" ", "%20");
+            }
             
             IsLoading = false;
             if (Device.OS == TargetPlatform.Android)
@@ -358,9 +361,13 @@ namespace ActionCenter.ViewModels
             Reject();
         }
 
-        public void Approve()
+        public async void Approve()
         {
-            TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            if (!await TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem)))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to approve. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
 
@@ -382,8 +389,12 @@ namespace ActionCenter.ViewModels
                 RejectionNotes = result.Text;
             }
             if (!CanReject) return;
-            TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem),
-                SelectedRejectionReason, RejectionNotes);
+            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem),
+                SelectedRejectionReason, RejectionNotes))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to reject. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
 
@@ -630,7 +641,7 @@ namespace ActionCenter.ViewModels
             foreach (var service in services)
             {
                 string currentAccountNo = "";
-                var serviceDetails = utilityAllocations.FindAll(x => x.OfferingDesc == service.ServiceType);
+                var serviceDetails = utilityAllocations.FindAll(x => x.OfferingDesc == service.ServiceType).OrderBy(x => x.UtlBillAcctNo);
                 foreach (var allocation in serviceDetails)
                 {
                     if (currentAccountNo == allocation.UtlBillAcctNo)

@@ -297,9 +297,13 @@ namespace ActionCenter.ViewModels
 
         }
 
-        public void Approve()
+        public async void Approve()
         {
-            TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            if (!await TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem)))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to approve. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
 
@@ -320,7 +324,11 @@ namespace ActionCenter.ViewModels
                 RejectionNotes = result.Text;
             }
             if (!CanReject) { return; }
-            TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), SelectedRejectionReason, RejectionNotes);
+            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), SelectedRejectionReason, RejectionNotes))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to reject. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
 
@@ -351,7 +359,7 @@ namespace ActionCenter.ViewModels
                 Chart = c;
             }
             BillDate = ActionItemHelpers.GetBillDate(ActionItem);
-            if(Chart == null || Chart.Chart == null) { return; }
+            if(Chart == null || Chart.Chart == null) { IsLoading = false; return; }
 
             var allResidents = new List<int>() { Chart.Chart.Count_0_10, Chart.Chart.Count_10_20, Chart.Chart.Count_20_30, Chart.Chart.Count_30_40,
                 Chart.Chart.Count_40_50, Chart.Chart.Count_50_60, Chart.Chart.Count_GT60};

@@ -216,8 +216,7 @@ namespace ActionCenter.ViewModels
             BillDate = ActionItemHelpers.GetBillDate(ActionItem);
             
             List<ResidentPrebillDetail> detailsList = await TalbeviaSmartApiService.GetResPrebillDetails(
-                ActionItemHelpers.GetPropertyId(ActionItem), ActionItem.InstanceId, lowerBound, upperBound)
-                .ConfigureAwait(false);
+                ActionItemHelpers.GetPropertyId(ActionItem), ActionItem.InstanceId, lowerBound, upperBound);
 
             foreach (var detail in detailsList)
             {

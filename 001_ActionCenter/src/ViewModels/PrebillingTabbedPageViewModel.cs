@@ -56,9 +56,13 @@ namespace ActionCenter.ViewModels
 
         }
 
-        public void Approve()
+        public async void Approve()
         {
-            TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            if (!await TalbeviaSmartApiService.ApprovePrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem)))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to approve. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
 
@@ -76,7 +80,11 @@ namespace ActionCenter.ViewModels
             {
                 rejectionNotes = result.Text;
             }
-            TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selectedRejectionReason, rejectionNotes);
+            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selectedRejectionReason, rejectionNotes))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to reject. Please try again later.");
+                return;
+            }
             NavigateToActionItems(ActionItem);
         }
         public async void Open()
@@ -85,13 +93,16 @@ namespace ActionCenter.ViewModels
 
 
             string url = await TalbeviaSmartApiService.GetBillingPreviewUrlAsync(ActionItemHelpers.GetPropertyId(ActionItem), ActionItemHelpers.GetPerEndDt(ActionItem)) ?? "";
-            url = url.Replace("#", "%23");
-            url = url.Replace("&", "%26");
-            url = url.Replace("'", "%27");
-            url = url.Replace(",", "%2C");
-            url = url.Replace("@", "%40");
-            url = url.Replace("-", "%2D");
-            url = url.Replace("\\", "%5C");
+            if (Device.OS == TargetPlatform.iOS)
+            {
+                url = url.Replace("#", "%23");
+                url = url.Replace("&", "%26");
+                url = url.Replace("'", "%27");
+                url = url.Replace(",", "%2C");
+                url = url.Replace("@", "%40");
+                url = url.Replace("-", "%2D");
+                url = url.Replace("\\", "%5C");
+            }
             if (string.IsNullOrWhiteSpace(url))
             {
                 IsLoading = false;

@@ -308,10 +308,10 @@ namespace ActionCenter.ViewModels
 
         private async Task<ManagerUser> CheckIfUserNameIsValid(string name)
         {
-            if (!App.IsWifiEnabled && Application.Current.MainPage != null)
-                throw new Exception();
             try
             {
+                if (!App.IsWifiEnabled && Application.Current.MainPage != null)
+                    throw new Exception();
                 Uri baseAddress = null;
                 if (App.Environment == "SAT")
                 {

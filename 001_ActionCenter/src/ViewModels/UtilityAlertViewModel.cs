@@ -132,22 +132,26 @@ namespace ActionCenter.ViewModels
             if (isClosed)
             {
                 string response = await UserDialogs.Instance.ActionSheetAsync(
-                    "Please select a variance reason", "Cancel", null, UtilityAlertResponseReasons.Skip(1).ToArray());
+                    "Please select a variance reason", "Cancel", null, UtilityAlertResponseReasons.ToArray());
                 if (string.IsNullOrWhiteSpace(response) || response == "Cancel")
                     return;
                 SelectedResponse = response;
                 var utilityAlertResponseReason = App.UtilityAlertResponseReasons.FirstOrDefault(r => r.Reason == SelectedResponse);
                 IsLoading = true;
-                await TalbeviaSmartApiService.SaveUtilityAlertAsync(dailyId, taskId, utilityAlertResponseReason.ReasonId, UserNotesEntry, isClosed);
+                var closed = await TalbeviaSmartApiService.SaveUtilityAlertAsync(dailyId, taskId, utilityAlertResponseReason.ReasonId, UserNotesEntry, isClosed);
                 IsLoading = false;
+                if (!closed)
+                {
+                    await UserDialogs.Instance.AlertAsync("Unable to close. Please try again later.");
+                    return;
+                }
                 NavigateToActionItems(ActionItem);
             }
             else /// 'Update Case'
             {
                 IsLoading = true;
                 await Task.Run(() => TalbeviaSmartApiService.SaveUtilityAlertAsync(
-                dailyId, taskId, null, UserNotesEntry, isClosed))
-                    .ConfigureAwait(false);
+                dailyId, taskId, null, UserNotesEntry, isClosed));
                 IsLoading = false;
 
             }

@@ -2,6 +2,7 @@ using System;
 using ActionCenter.Helpers;
 using ActionCenter.Services;
 using ActionCenter.ViewModels;
+using Acr.UserDialogs;
 using TALBEVIA.ActionCenter.Entities;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms;
@@ -98,7 +99,7 @@ namespace ActionCenter.Views
                 await vm.LoadData();
         }
 
-        private void AcceptButton_OnClicked(object sender, EventArgs e)
+        private async void AcceptButton_OnClicked(object sender, EventArgs e)
         {
             if (!(BindingContext is ActionItemsViewModel vm))
                 return;
@@ -110,10 +111,13 @@ namespace ActionCenter.Views
 
             var propId = actionItem.GetPropertyId();
 
-            TalbeviaSmartApiService.ApprovePrebillingAsync(actionItem.InstanceId, propId);
+            if (!await TalbeviaSmartApiService.ApprovePrebillingAsync(actionItem.InstanceId, propId))
+            {
+                await UserDialogs.Instance.AlertAsync("Unable to approve. Please try again later.");
+                return;
+            }
 
-            if (sender is Telerik.XamarinForms.DataControls.RadListView swipeListView)
-                swipeListView.EndItemSwipe(false);
+            ActionListView.EndItemSwipe(false);
 
             vm.RemoveActionItem(actionItem);
         }
@@ -125,8 +129,7 @@ namespace ActionCenter.Views
 
             vm.RejectPrebill();
 
-            if (sender is Telerik.XamarinForms.DataControls.RadListView lv)
-                lv.EndItemSwipe(false);
+            ActionListView.EndItemSwipe(false);
         }
 
         private async void Hamburger_OnTapped(object sender, EventArgs e)
