@@ -74,9 +74,9 @@ namespace ActionCenter
 
             try
             {
-                var itemsView = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
+                var itemsViewModel = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
 
-                await itemsView.LoadData();
+                await itemsViewModel.LoadData();
             }
             catch
             {
@@ -145,8 +145,8 @@ namespace ActionCenter
                 {
                     try
                     {
-                        var itemsView = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
-                        itemsView.LoadData();
+                        var itemsViewModel = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
+                        itemsViewModel.LoadData();
                     }
                     catch
                     {

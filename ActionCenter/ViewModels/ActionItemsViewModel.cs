@@ -348,14 +348,14 @@ namespace ActionCenter.ViewModels
 
                 if (selectedItem.ActionType == ActionItemType.Prebilling)
                 {
-                    object elecUtilObj;
+                    object billMonthObj;
                     var prebillPeriodStr = PeriodHelper(selectedItem);
 
-                    if (details.TryGetValue("Bill Month", out elecUtilObj))
+                    if (details.TryGetValue("Bill Month", out billMonthObj))
                     {
-                        var elecUtil = elecUtilObj.ToString().Split(' ')[0];
+                        var billMonth = billMonthObj.ToString().Split(' ')[0];
 
-                        selectedItemsStr += "    " + $"{elecUtil} {selectedItem.ActionTypeStr} for {selectedItem.Property}";
+                        selectedItemsStr += "    " + $"{billMonth} {selectedItem.ActionTypeStr} for {selectedItem.Property}";
                     }
                     else
                     {
@@ -892,9 +892,9 @@ namespace ActionCenter.ViewModels
                     DateTime.TryParse(serviceToObj.ToString(), out to))
                 {
                     var start = StringHelpers.GetDateWithoutTime(from);
-                    var now = StringHelpers.GetDateWithoutTime(to);
+                    var end = StringHelpers.GetDateWithoutTime(to);
 
-                    period = $"{start} - {now}";
+                    period = $"{start} - {end}";
                 }
             }
 
@@ -919,9 +919,9 @@ namespace ActionCenter.ViewModels
                 && details.TryGetValue("PerEndDt", out perEndObj))
             {
                 var start = StringHelpers.HelpFormatDate(perBegObj.ToString());
-                var now = StringHelpers.HelpFormatDate(perEndObj.ToString());
+                var end = StringHelpers.HelpFormatDate(perEndObj.ToString());
 
-                period = $"{start} - {now}";
+                period = $"{start} - {end}";
             }
 
             return period;

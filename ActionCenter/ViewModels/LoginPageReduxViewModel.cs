@@ -159,9 +159,9 @@ namespace ActionCenter.ViewModels
 				ShouldShowUserName = false;
 				LoginPageColor = Color.Transparent;
 				IsLoading = false;
-				var navParamerters = new NavigationParameters();
-				navParamerters.Add("load", "load");
-				await NavService.Navigate(new Uri("http://www.actioncenter.example/MainNavigationPage/ActionItems", UriKind.Absolute), navParamerters);
+				var navParameters = new NavigationParameters();
+				navParameters.Add("load", "load");
+				await NavService.Navigate(new Uri("http://www.actioncenter.example/MainNavigationPage/ActionItems", UriKind.Absolute), navParameters);
 				UpdatePushNotificationRegistration();
 			}
 			else

@@ -330,12 +330,12 @@ namespace ActionCenter.ViewModels
 
         async void HandlePrebillingEvent(Dictionary<string, object> navParams)
         {
-            object propertiesObj;
-            if (!navParams.TryGetValue("ActionItem", out propertiesObj))
+            object val;
+            if (!navParams.TryGetValue("ActionItem", out val))
             {
                 return;
             }
-            var actionItem = propertiesObj as ActionItem;
+            var actionItem = val as ActionItem;
             if (actionItem == null)
             {
                 await NavService.GoBack(null, false, false);
@@ -346,12 +346,12 @@ namespace ActionCenter.ViewModels
             ActionItem = actionItem;
             await LoadData();
 
-            if (!navParams.TryGetValue("UserInput", out propertiesObj))
+            if (!navParams.TryGetValue("UserInput", out val))
             {
                 return;
             }
 
-            var result = propertiesObj.ToString();
+            var result = val.ToString();
             if (string.IsNullOrWhiteSpace(result) || !Constants.PrebillRejectionReasons.Contains(result))
             {
                 return;

@@ -200,8 +200,8 @@ namespace ActionCenter.ViewModels
                 return;
             }
 
-            var c = new CategoricalData { Category = "All", Value = Chart.Chart.BillableCount };
-            NavigateToDetails(c);
+            var data = new CategoricalData { Category = "All", Value = Chart.Chart.BillableCount };
+            NavigateToDetails(data);
         }
 
         public async void NavigateToDetails(CategoricalData data)
@@ -353,10 +353,10 @@ namespace ActionCenter.ViewModels
         public async Task LoadData()
         {
             IsLoading = true;
-            var c = await TalbeviaSmartApiService.GetChartDataAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
-            if (c != null)
+            var chart = await TalbeviaSmartApiService.GetChartDataAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem));
+            if (chart != null)
             {
-                Chart = c;
+                Chart = chart;
             }
             BillDate = ActionItemHelpers.GetBillDate(ActionItem);
             if(Chart == null || Chart.Chart == null) { IsLoading = false; return; }

@@ -299,8 +299,8 @@ namespace ActionCenter.ViewModels
                 Settings.TalbeviaAuthority = "username";
             }
 
-            string p = Settings.PushToken;
-            await TalbeviaSmartApiService.UpdateRegistrationIdAsync(p, p);
+            string pushToken = Settings.PushToken;
+            await TalbeviaSmartApiService.UpdateRegistrationIdAsync(pushToken, pushToken);
 
             var parameters = new NavigationParameters {{"load", "load"}};
             await NavService.GoBack(parameters, null, true);

@@ -198,19 +198,19 @@ namespace ActionCenter.Views
 
         private bool Filter(object arg)
         {
-            var bindingContextX = BindingContext as PrebillingResidentsViewModel;
-            if (bindingContextX == null) return false;
+            var bindingContext = BindingContext as PrebillingResidentsViewModel;
+            if (bindingContext == null) return false;
 
            var resident = (ResidentPrebillDetail) arg;
 
-            return resident.Name.ToLower().Contains(bindingContextX.SearchText.ToLower());
+            return resident.Name.ToLower().Contains(bindingContext.SearchText.ToLower());
         }
 
         private void Search_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var bindingContextX = BindingContext as PrebillingResidentsViewModel;
+            var bindingContext = BindingContext as PrebillingResidentsViewModel;
 
-            if (bindingContextX == null) return;
+            if (bindingContext == null) return;
 
             if (e.NewTextValue.Length < 2) return;
 
