@@ -10,7 +10,7 @@ namespace ActionCenter
         {
             try
             {
-                var date = ((Dictionary<string, object>)actionItem.Details)["Bill Month"];
+                var date = actionItem.Details["Bill Month"];
 
                 return (date.ToString().Trim().Split(' ')[0]);
             }

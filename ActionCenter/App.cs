@@ -74,7 +74,7 @@ namespace ActionCenter
 
             try
             {
-                var itemsViewModel = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
+                var itemsViewModel = (ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext;
 
                 await itemsViewModel.LoadData();
             }
@@ -145,7 +145,7 @@ namespace ActionCenter
                 {
                     try
                     {
-                        var itemsViewModel = ((ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext);
+                        var itemsViewModel = (ActionItemsViewModel)((MainNavigationPage)MainPage).CurrentPage.BindingContext;
                         itemsViewModel.LoadData();
                     }
                     catch

@@ -1008,18 +1008,16 @@ namespace ActionCenter.ViewModels
                 return;
             }
 
-            var action = await
+            var selectedRejectionReason = await
                 UserDialogs.Instance.ActionSheetAsync("Please select a reason",
                 "Cancel",
                 null,
                 TALBEVIA.ActionCenter.Entities.Constants.PrebillRejectionReasons.ToArray());
 
-            if (string.IsNullOrWhiteSpace(action) || action == "Cancel")
+            if (string.IsNullOrWhiteSpace(selectedRejectionReason) || selectedRejectionReason == "Cancel")
             {
                 return;
             }
-
-            var selectedRejectionReason = action;
 
             var noteResponse = await
                 UserDialogs.Instance.PromptAsync("Would you like to add any notes?",
@@ -1047,7 +1045,6 @@ namespace ActionCenter.ViewModels
         #region helpers
         private void GetCsrAttributes(List<PropertyDetail> properties)
         {
-            var str=string.Empty;
             try
             {
                 if (!string.IsNullOrWhiteSpace(properties[0].PropSvcRep)
@@ -1091,21 +1088,21 @@ namespace ActionCenter.ViewModels
             }
             catch (Exception)
             {
-                PsrName = str;
-                PsrPhone = str;
-                PsrEmail = str;
-                AmName = str;
-                AmPhone = str;
-                AmEmail = str;
+                PsrName = string.Empty;
+                PsrPhone = string.Empty;
+                PsrEmail = string.Empty;
+                AmName = string.Empty;
+                AmPhone = string.Empty;
+                AmEmail = string.Empty;
             }
             finally
             {
-                Settings.PsrName = PsrName ?? str;
-                Settings.PsrEmail = PsrEmail ?? str;
-                Settings.PsrPhone = PsrPhone ?? str;
-                Settings.AmName = AmName ?? str;
-                Settings.AmEmail = AmEmail ?? str;
-                Settings.AmPhone = AmPhone ?? str;
+                Settings.PsrName = PsrName ?? string.Empty;
+                Settings.PsrEmail = PsrEmail ?? string.Empty;
+                Settings.PsrPhone = PsrPhone ?? string.Empty;
+                Settings.AmName = AmName ?? string.Empty;
+                Settings.AmEmail = AmEmail ?? string.Empty;
+                Settings.AmPhone = AmPhone ?? string.Empty;
 
             }
         }

@@ -365,7 +365,7 @@ namespace ActionCenter.ViewModels
                 Chart.Chart.Count_40_50, Chart.Chart.Count_50_60, Chart.Chart.Count_GT60};
 
             var maxCount = allResidents.OrderByDescending(x => x).First();
-            ChartHeight = (int)((double)maxCount * 1.2) + 2;
+            ChartHeight = (int)(maxCount * 1.2) + 2;
             MessagingCenter.Send(this, "ChartHeight");
 
             if (ActionItem != null)
@@ -376,9 +376,8 @@ namespace ActionCenter.ViewModels
         }
         public async void HandlePrebillingEvent(Dictionary<string, object> navParams)
         {
-            var json = navParams;
             object val;
-            if (json.TryGetValue("ActionItem", out val))
+            if (navParams.TryGetValue("ActionItem", out val))
             {
                 var item = val as ActionItem;
                 if (item == null)
@@ -389,7 +388,7 @@ namespace ActionCenter.ViewModels
                 ActionItem = item;
                 await LoadData();
             }
-            if (json.TryGetValue("UserInput", out val))
+            if (navParams.TryGetValue("UserInput", out val))
             {
 
                 var reason = val.ToString();

@@ -58,10 +58,10 @@ namespace ActionCenter.ViewModels
             {
                 if (ActionItem == null || ActionItem.Details == null)
                     return "";
-                Dictionary<string, object> d = ActionItem.Details;
+                Dictionary<string, object> details = ActionItem.Details;
                 object begin, end;
                 string period = "";
-                if (!d.TryGetValue("PerBegDt", out begin) || !d.TryGetValue("PerEndDt", out end))
+                if (!details.TryGetValue("PerBegDt", out begin) || !details.TryGetValue("PerEndDt", out end))
                     return period;
 
                 string startDate = StringHelpers.HelpFormatDate(begin.ToString());

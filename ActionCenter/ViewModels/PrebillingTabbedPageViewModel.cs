@@ -73,14 +73,13 @@ namespace ActionCenter.ViewModels
             {
                 return;
             }
-            var selectedRejectionReason = selected;
             var rejectionNotes = "";
             var result = await UserDialogs.Instance.PromptAsync("Would you like to add any notes?", okText: "Yes", cancelText: "No", placeholder: "Notes");
             if (result != null && result.Ok)
             {
                 rejectionNotes = result.Text;
             }
-            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selectedRejectionReason, rejectionNotes))
+            if (!await TalbeviaSmartApiService.RejectPrebillingAsync(ActionItem.InstanceId, ActionItemHelpers.GetPropertyId(ActionItem), selected, rejectionNotes))
             {
                 await UserDialogs.Instance.AlertAsync("Unable to reject. Please try again later.");
                 return;

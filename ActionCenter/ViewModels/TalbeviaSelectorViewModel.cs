@@ -338,14 +338,11 @@ namespace ActionCenter.ViewModels
 
                 var contents = await response.Content.ReadAsStringAsync();
 
-                var json = JsonConvert.DeserializeObject<ManagerUser>(contents);
-
-                return json;
+                return JsonConvert.DeserializeObject<ManagerUser>(contents);
             }
             catch (Exception)
             {
-                ManagerUser errorUser = new ManagerUser {IsError = true, ErrorMessage = "An unexpected error has occured. Please try again later."};
-                return errorUser;
+                return new ManagerUser {IsError = true, ErrorMessage = "An unexpected error has occured. Please try again later."};
             }
         }
 

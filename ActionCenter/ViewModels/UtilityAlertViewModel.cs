@@ -218,8 +218,7 @@ namespace ActionCenter.ViewModels
                 
                 ActionItem = item;
                 UtilityAlert = new UtilityAlert(item);
-                string notes = await TalbeviaSmartApiService.GetUtilityAlertNotes((string)ActionItem.Details["TaskId"]);
-                UserNotesText = notes;
+                UserNotesText = await TalbeviaSmartApiService.GetUtilityAlertNotes((string)ActionItem.Details["TaskId"]);
                 OnPropertyChanged("HasUserNotes");
                 IsPriorBill = !string.IsNullOrWhiteSpace(UtilityAlert.PriorPeriodAlert);
             }

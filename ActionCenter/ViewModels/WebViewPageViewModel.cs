@@ -50,8 +50,7 @@ namespace ActionCenter.ViewModels
             UrlSource = url;
             if (parameters.TryGetValue("ActionItem", out tmp))
             {
-                var item = tmp as ActionItem;
-                ActionItem = item;
+                ActionItem = tmp as ActionItem;
             }
         }
 
